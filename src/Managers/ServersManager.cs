@@ -20,4 +20,28 @@ namespace VPN_Base.Managers
     {
 
     }
+
+    public class ServersManager
+    {
+        private static ServersManager _instance;
+        private static readonly object _padlock = new object();
+
+        public static ServersManager Instance
+        {
+            get
+            {
+                lock (_padlock)
+                {
+                    if (_instance == null)
+                    {
+                        _instance = new ServersManager();
+                    }
+
+                    return _instance;
+                }
+            }
+        }
+
+        public ServerInfo SelectedServer { get; set; }
+    }
 }

@@ -137,7 +137,6 @@ namespace VPN_Base.Managers
             {
                 LoggerService.Instance.Info("Checking eol from manifest " + _eolManifestUrl);
                 var (manifestVersion, manifestDownloadUrl) = CheckUpdates(_eolManifestUrl);
-                manifestVersion = new Version("1.0.0.0");
                 if (currentVersion.CompareTo(manifestVersion) > 0)
                 {
                     LoggerService.Instance.Info("Current version EOL has been reached...");

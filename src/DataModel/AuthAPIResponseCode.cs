@@ -1,0 +1,9 @@
+namespace VPN_Base.DataModel
+{
+    public enum AuthAPIResponseCode
+    {
+        LoggedIn,
+        WrongCredentials,
+        ServerError
+    }
+}

@@ -1,0 +1,9 @@
+namespace VPN_Base.Utils
+{
+    public enum Brands
+    {
+        Welrefen,
+        MelbeVio,
+        GalteNor
+    }
+}

@@ -1,0 +1,8 @@
+namespace VPN_Base.Utils
+{
+    public enum ConnectionState
+    {
+        Disconnected,
+        Connected
+    }
+}
