@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using VPN_Base.DataModel;
@@ -26,8 +25,6 @@ namespace VPN_Base.Example
                 return;
             }
 
-            // See the README: Mono keeps the connections of UpdateManager's open streams busy.
-            ServicePointManager.DefaultConnectionLimit = 100;
             CdnDomainService.VpnUrls = new List<string> { args[0] };
             SettingsManager.Instance.BrandVersion = Brands.GalteNor;
             var currentVersion = new Version(args.Length > 3 ? args[3] : "1.0.0.0");

@@ -30,9 +30,6 @@ namespace VPN_Base.Tests
                 File.Copy(file, copy);
             }
 
-            // UpdateManager leaves its manifest and download streams open; Mono, unlike .NET Framework,
-            // keeps their connections busy after the last byte, and allows two a host by default.
-            ServicePointManager.DefaultConnectionLimit = 100;
             Server = new VpnServer(FreePort(), Root, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "users.txt"));
             CdnDomainService.VpnUrls = new List<string> { Server.Url };
         }

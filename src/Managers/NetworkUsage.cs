@@ -87,34 +87,39 @@ namespace VPN_Base.Managers
         {
             (sender as Timer).Stop();
 
-            if (_isConnected)
+            try
             {
-                var sent = tapInterface.GetIPv4Statistics().BytesSent;
-                var received = tapInterface.GetIPv4Statistics().BytesReceived;
-
-                if (sent != 0 || received != 0)
+                if (_isConnected)
                 {
-                    lock (this.lockObj)
+                    var sent = tapInterface.GetIPv4Statistics().BytesSent;
+                    var received = tapInterface.GetIPv4Statistics().BytesReceived;
+
+                    if (sent != 0 || received != 0)
                     {
-                        if (!this.baseInitialized)
+                        lock (this.lockObj)
                         {
-                            this.baseSent = sent;
-                            this.baseReceived = received;
-                            this.baseInitialized = true;
+                            if (!this.baseInitialized)
+                            {
+                                this.baseSent = sent;
+                                this.baseReceived = received;
+                                this.baseInitialized = true;
+                            }
+
+                            var networkArgs = new NetworkUsageEventArgs
+                            {
+                                BytesReceived = received - this.baseReceived,
+                                BytesSent = sent - this.baseSent
+                            };
+
+                            UsageUpdated?.Invoke(this, networkArgs);
                         }
-
-                        var networkArgs = new NetworkUsageEventArgs
-                        {
-                            BytesReceived = received - this.baseReceived,
-                            BytesSent = sent - this.baseSent
-                        };
-
-                        UsageUpdated?.Invoke(this, networkArgs);
                     }
                 }
             }
-
-            (sender as Timer).Start();
+            finally
+            {
+                (sender as Timer).Start();
+            }
         }
 
         public void StopTrafficCollection()

@@ -83,11 +83,13 @@ namespace VPN_Base.Managers
 
         public void UpdateManifestsAfterExperimentalToggle()
         {
+            _manifestUrl = _updateService.GetManifestUrl();
+            _eolManifestUrl = _updateService.GetEolManifestUrl();
             if (AssemblyHelper.IsExperimental)
             {
-                _manifestUrl = _updateService.GetManifestUrl();
                 var mainDomain = _domainService.GetWorkingVpnUrl();
                 _manifestUrl = _manifestUrl.Replace(mainDomain, "https://staging.example");
+                _eolManifestUrl = _eolManifestUrl.Replace(mainDomain, "https://staging.example");
             }
         }
 
@@ -221,17 +223,20 @@ namespace VPN_Base.Managers
                 DeleteFilesIfExist(savePath + "StealthVPNClient-update");
 
                 StatusText = "Connecting...";
-                Stream stream = WebRequest.Create(url).GetResponse().GetResponseStream();
-                byte[] data = new byte[1024];
-                int read;
-                StatusText = "Downloading...";
-                var memoryStream = new MemoryStream();
+                using (WebResponse response = WebRequest.Create(url).GetResponse())
+                using (Stream stream = response.GetResponseStream())
+                {
+                    byte[] data = new byte[1024];
+                    int read;
+                    StatusText = "Downloading...";
+                    var memoryStream = new MemoryStream();
 
-                while ((read = stream.Read(data, 0, data.Length)) > 0)
-                    memoryStream.Write(data, 0, read);
+                    while ((read = stream.Read(data, 0, data.Length)) > 0)
+                        memoryStream.Write(data, 0, read);
 
-                StatusText = "File downloaded.";
-                return memoryStream;
+                    StatusText = "File downloaded.";
+                    return memoryStream;
+                }
             }
             catch (Exception ex)
             {
@@ -266,14 +271,19 @@ namespace VPN_Base.Managers
         private (Version version, string url) CheckUpdates(string uri)
         {
             string content = string.Empty;
-            WebClient webClient = new WebClient();
-            try
+            using (WebClient webClient = new WebClient())
             {
-                content = new StreamReader(webClient.OpenRead(uri)).ReadToEnd();
-            }
-            catch (WebException ex)
-            {
-                throw new UpdateException(ex.Message, ex);
+                try
+                {
+                    using (var reader = new StreamReader(webClient.OpenRead(uri)))
+                    {
+                        content = reader.ReadToEnd();
+                    }
+                }
+                catch (WebException ex)
+                {
+                    throw new UpdateException(ex.Message, ex);
+                }
             }
             return ParseManifestContent(content);
         }

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using System;
+using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -105,17 +106,18 @@ namespace VPN_Base.Services
             var version = this.AppVersion;
             var domain = ServersManager.Instance.SelectedServer.ServerDomains[0];
             var serverName = ServersManager.Instance.SelectedServer.Name;
-            string url_params = $"?user_id={UserManager.Instance.Username}&device_id={machineName}&product_name={appInfo}&version={version}&object_id={domain}&object_name={serverName}&medium=windows";
+            string url_params = $"?user_id={WebUtility.UrlEncode(UserManager.Instance.Username)}&device_id={WebUtility.UrlEncode(machineName)}&product_name={WebUtility.UrlEncode(appInfo)}&version={WebUtility.UrlEncode(version)}&object_id={WebUtility.UrlEncode(domain)}&object_name={WebUtility.UrlEncode(serverName)}&medium=windows";
             string request_url = $"https://stats.example/api/v1/heartbeat{url_params}&token={NorvilixEvent.NORVILIX_TOKEN}";
 
             try
             {
-                var message = new HttpRequestMessage(HttpMethod.Head, request_url);
-                var response = await _httpClient.SendAsync(message);
-
-                if (!response.IsSuccessStatusCode)
+                using (var message = new HttpRequestMessage(HttpMethod.Head, request_url))
+                using (var response = await _httpClient.SendAsync(message))
                 {
-                    throw new HttpRequestException($"Error status code: {response.StatusCode}");
+                    if (!response.IsSuccessStatusCode)
+                    {
+                        throw new HttpRequestException($"Error status code: {response.StatusCode}");
+                    }
                 }
             }
             catch (HttpRequestException ex)

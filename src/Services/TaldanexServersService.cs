@@ -62,9 +62,9 @@ namespace VPN_Base.Services
 
                         await DownloadServersFile(serversListURL);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        // do nothing.
+                        LoggerService.Instance.Error(ex);
                     }
                     finally
                     {
@@ -88,19 +88,15 @@ namespace VPN_Base.Services
 
         public void SaveImage(string filename, ImageFormat format)
         {
-            WebClient client = new WebClient();
-            Stream stream = client.OpenRead(publicDomainImage);
-            Bitmap bitmap; bitmap = new Bitmap(stream);
-
-            if (bitmap != null)
+            using (WebClient client = new WebClient())
+            using (Stream stream = client.OpenRead(publicDomainImage))
+            using (Bitmap bitmap = new Bitmap(stream))
             {
-                bitmap.Save(filename, format);
+                if (bitmap != null)
+                {
+                    bitmap.Save(filename, format);
+                }
             }
-
-            stream.Flush();
-            stream.Close();
-            client.Dispose();
-
         }
 
         private async Task DownloadServersFile(string url, bool cacheDomainIp = true)
@@ -112,9 +108,10 @@ namespace VPN_Base.Services
                 File.Delete("servers.csv");
             }
 
-            WebClient client = new WebClient();
-
-            await client.DownloadFileTaskAsync(new Uri(url), "servers.csv");
+            using (WebClient client = new WebClient())
+            {
+                await client.DownloadFileTaskAsync(new Uri(url), "servers.csv");
+            }
 
             using (var reader = new StreamReader("servers.csv"))
             using (var csv = new CsvReader(reader, CultureInfo.InvariantCulture))
