@@ -76,9 +76,9 @@ namespace VPN_Base.Services
 
                 // The wait is capped at 15 seconds; on timeout the fetch keeps running in the
                 // background and the list returned here stays empty.
-                var marell = Task.WaitAny(new[] { task }, TimeSpan.FromSeconds(15));
+                var completedTaskIndex = Task.WaitAny(new[] { task }, TimeSpan.FromSeconds(15));
 
-                if (marell == -1)
+                if (completedTaskIndex == -1)
                 {
                     LoggerService.Instance.Info("Download task timed out");
                 }
