@@ -103,7 +103,7 @@ namespace VPN_Base.Services
         {
             // A leftover file from an earlier run is removed first so the download writes a fresh
             // copy.
-            if ((File.Exists("servers.csv")))
+            if (File.Exists("servers.csv"))
             {
                 File.Delete("servers.csv");
             }
