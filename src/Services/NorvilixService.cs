@@ -106,7 +106,7 @@ namespace VPN_Base.Services
             var version = this.AppVersion;
             var domain = ServersManager.Instance.SelectedServer.ServerDomains[0];
             var serverName = ServersManager.Instance.SelectedServer.Name;
-            string url_params = $"?user_id={WebUtility.UrlEncode(UserManager.Instance.Username)}&device_id={WebUtility.UrlEncode(machineName)}&product_name={WebUtility.UrlEncode(appInfo)}&version={WebUtility.UrlEncode(version)}&object_id={WebUtility.UrlEncode(domain)}&object_name={WebUtility.UrlEncode(serverName)}&medium=windows";
+            string url_params = $"?user_id={WebUtility.UrlEncode(username)}&device_id={WebUtility.UrlEncode(machineName)}&product_name={WebUtility.UrlEncode(appInfo)}&version={WebUtility.UrlEncode(version)}&object_id={WebUtility.UrlEncode(domain)}&object_name={WebUtility.UrlEncode(serverName)}&medium=windows";
             string request_url = $"https://stats.example/api/v1/heartbeat{url_params}&token={NorvilixEvent.NORVILIX_TOKEN}";
 
             try
